@@ -117,9 +117,10 @@ namespace JALLATOR.MSMQ
                     string label = msg.GUID;
 
 
-                    // On a non-transactional queue this still passes an un-begun transaction
-                    // object.
-                    _msmq.Send(msmqMSG, label, MQTran);
+                    if (_msmq.Transactional)
+                        _msmq.Send(msmqMSG, label, MQTran);
+                    else
+                        _msmq.Send(msmqMSG, label);
                 }
                 // Either all messages are committed together, or Abort in the catch discards every
                 // one of them.
