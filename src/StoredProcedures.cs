@@ -14,18 +14,17 @@ public partial class StoredProcedures
 
         try
         {
-            string _queueName = queueName.ToString();
+            string _queueName = queueName.IsNull ? null : queueName.Value;
             bool _isLocalComputer = (isLocalComputer == SqlBoolean.True) ? true : false;
 
-            // The handler is not disposed here, so the queue handle stays open until it is
-            // collected.
             MSMQHandler handler = new MSMQHandler(_queueName, _isLocalComputer);
             MSMQMessage msg = new MSMQMessage();
             msg.GUID = id.ToString();
-            msg.Command = command.ToString();
-            msg.Data = data.ToString();
-            msg.TenantCode = tenantCode.ToString();
+            msg.Command = command.IsNull ? null : command.Value;
+            msg.Data = data.IsNull ? null : data.Value;
+            msg.TenantCode = tenantCode.IsNull ? null : tenantCode.Value;
             bool isSuccess = handler.Send(msg, "");
+            handler.Dispose();
 
             // The return code is 0 on success and 1 on failure. On failure the exception text goes
             // to log.
@@ -52,11 +51,12 @@ public partial class StoredProcedures
 
         try
         {
-            string _queueName = queueName.ToString();
+            string _queueName = queueName.IsNull ? null : queueName.Value;
             bool _isLocalComputer = (isLocalComputer == SqlBoolean.True) ? true : false;
 
             MSMQHandler handler = new MSMQHandler(_queueName, _isLocalComputer);
             MSMQMessage msg = handler.ReceiveAndRemove();
+            handler.Dispose();
 
             if (msg != null)
             {

@@ -34,7 +34,8 @@ public partial class UserDefinedFunctions
         }
 
         string condition = Condition.Value;
-        string data = Data.Value;
+        // A NULL form is read like any form that can't be parsed.
+        string data = Data.IsNull ? null : Data.Value;
         string type = Type.Value;
 
         string op = "";

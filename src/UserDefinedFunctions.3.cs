@@ -13,8 +13,11 @@ public partial class UserDefinedFunctions
     [return: SqlFacet(MaxSize = -1)]
     public static SqlString CLRFEncodeURI([SqlFacet(MaxSize = -1)] SqlString str)
     {
-        // A SQL NULL input turns into the text "Null" through SqlString.ToString and is then
-        // encoded, not returned as NULL.
+        // A SQL NULL input gives SQL NULL.
+        if (str.IsNull)
+        {
+            return SqlString.Null;
+        }
         return new SqlString(Uri.EscapeDataString(str.ToString()));
     }
 }

@@ -14,8 +14,12 @@ public partial class UserDefinedFunctions
     [return: SqlFacet(MaxSize = -1)]
     public static SqlString CLRFDecodeURI([SqlFacet(MaxSize = -1)] SqlString str)
     {
-        // A SQL NULL input also becomes "Null". Malformed percent sequences are left as they are
+        // A SQL NULL input also gives SQL NULL. Malformed percent sequences are left as they are
         // rather than raising an error.
+        if (str.IsNull)
+        {
+            return SqlString.Null;
+        }
         return new SqlString(Uri.UnescapeDataString(str.ToString()));
     }
 }

@@ -35,6 +35,10 @@ public class MSMQTests
         Assert.Equal("{\"id\":7}", data.Value);
         Assert.Equal("T01", tenantCode.Value);
 
+        Assert.Equal(0, StoredProcedures.sp_SendMSMQMsg_CLR(new SqlGuid(id), "refresh", SqlString.Null, "T01", queue, SqlBoolean.True, out log).Value);
+        Assert.Equal(0, StoredProcedures.sp_RecvMSMQMsg_CLR(queue, SqlBoolean.True, out gotId, out command, out data, out tenantCode, out log).Value);
+        Assert.True(data.IsNull);
+
         Assert.Equal(1, StoredProcedures.sp_RecvMSMQMsg_CLR(queue, SqlBoolean.True, out gotId, out command, out data, out tenantCode, out log).Value);
         Assert.Equal("Queue is empty", log.Value);
     }
@@ -44,6 +48,8 @@ public class MSMQTests
     {
         SqlString log;
         Assert.Equal(1, StoredProcedures.sp_SendMSMQMsg_CLR(new SqlGuid(Guid.NewGuid()), "c", "d", "t", "", SqlBoolean.True, out log).Value);
+        Assert.Contains("MSMQHandler:初始化消息队列失败", log.Value);
+        Assert.Equal(1, StoredProcedures.sp_SendMSMQMsg_CLR(new SqlGuid(Guid.NewGuid()), "c", "d", "t", SqlString.Null, SqlBoolean.True, out log).Value);
         Assert.Contains("MSMQHandler:初始化消息队列失败", log.Value);
 
         string queue = NewQueueName();

@@ -24,6 +24,7 @@ public class UserDefinedFunctionsTests
     [InlineData("money >= 5000", "{}", "", 1)]
     [InlineData("money 5000", "{}", "expense", 1)]
     [InlineData("money >= 5000", "not json", "expense", 0)]
+    [InlineData("money >= 5000", null, "expense", 0)]
     public void WR_Check_ComparesTheFieldThatKeyAndTypeChoose(string condition, string data, string type, int expected)
     {
         Assert.Equal(expected, UserDefinedFunctions.fn_WR_Check_CLR(new SqlString(condition), new SqlString(data), new SqlString(type)).Value);
@@ -36,5 +37,7 @@ public class UserDefinedFunctionsTests
         string encoded = "a%20b%2Fc%3Fd%3De%26f%20%E4%B8%AD%E6%96%87%C3%A9";
         Assert.Equal(encoded, UserDefinedFunctions.CLRFEncodeURI(new SqlString(text)).Value);
         Assert.Equal(text, UserDefinedFunctions.CLRFDecodeURI(new SqlString(encoded)).Value);
+        Assert.True(UserDefinedFunctions.CLRFEncodeURI(SqlString.Null).IsNull);
+        Assert.True(UserDefinedFunctions.CLRFDecodeURI(SqlString.Null).IsNull);
     }
 }
