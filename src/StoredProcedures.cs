@@ -15,7 +15,7 @@ public partial class StoredProcedures
         try
         {
             string _queueName = queueName.IsNull ? null : queueName.Value;
-            bool _isLocalComputer = (isLocalComputer == SqlBoolean.True) ? true : false;
+            bool _isLocalComputer = isLocalComputer.IsTrue;
 
             MSMQHandler handler = new MSMQHandler(_queueName, _isLocalComputer);
             MSMQMessage msg = new MSMQMessage();
@@ -52,7 +52,7 @@ public partial class StoredProcedures
         try
         {
             string _queueName = queueName.IsNull ? null : queueName.Value;
-            bool _isLocalComputer = (isLocalComputer == SqlBoolean.True) ? true : false;
+            bool _isLocalComputer = isLocalComputer.IsTrue;
 
             MSMQHandler handler = new MSMQHandler(_queueName, _isLocalComputer);
             MSMQMessage msg = handler.ReceiveAndRemove();
